@@ -1,0 +1,13 @@
+using System;
+
+namespace MELDETIX
+{
+    [Obsolete("Use MELDETIX.LimbRegrowth instead")]
+    public struct LimbInformations
+    {
+        /// <summary>
+        /// Legacy holder of per-limb information.
+        /// </summary>
+        public LimbInformation[] list;
+    }
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+namespace Utility
+{
+    public class OnCopyFixer : MonoBehaviour
+    {
+        /// <summary>
+        /// Each disable destroys this instance, then makes sure the object still carries an
+        /// OnCopyFixer.
+        /// </summary>
+        private void OnDisable()
+        {
+            try
+            {
+                Destroy(this);
+            }
+            catch { }
+            Utils.GetOrAddComponent<OnCopyFixer>(gameObject);
+        }
+    }
+}

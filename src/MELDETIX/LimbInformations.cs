@@ -1,4 +1,5 @@
 using System;
+using LimbInformation = MELDETIX.LimbRegrowth.Data.LimbInfoHub;
 
 namespace MELDETIX
 {

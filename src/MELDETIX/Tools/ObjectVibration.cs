@@ -58,9 +58,9 @@ namespace MELDETIX.Tools
 
         public void Update()
         {
-            // sr points to the last copy created, so only that copy follows colour changes here.
+            // Every copy follows the object's colour.
             if (CopyColor)
-            { sr.color = new Color(renderer.color.r, renderer.color.g, renderer.color.b, renderer.color.a * alpha); }
+            { foreach (GameObject g in vibr) g.GetComponent<SpriteRenderer>().color = new Color(renderer.color.r, renderer.color.g, renderer.color.b, renderer.color.a * alpha); }
 
             for (int i = 0; i < vibr.Count; i++)
             {

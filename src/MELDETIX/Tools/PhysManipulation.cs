@@ -39,7 +39,7 @@ namespace MELDETIX.Tools
                 {
                     penetration.Active = false;
                     physical.stabWoundCount--;
-                    physical.beingStabbedBy.Remove(physical);
+                    physical.beingStabbedBy.Remove(penetration.Stabber);
                     penetration.Stabber.penetrations.Remove(penetration);
                     physical.InvokeMethodRef("UndoPenetrationNoCollision", penetration);
                 }

@@ -11,7 +11,6 @@ using System.Linq;
 using UnityEngine;
 using MELDETIX.LimbRegrowth.Utils;
 using HarmonyLib;
-using UnityEngine.Playables;
 using MELDETIX.LimbRegrowth.Data;
 namespace MELDETIX.LimbRegrowth.Core
 {

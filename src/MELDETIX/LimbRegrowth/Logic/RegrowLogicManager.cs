@@ -17,6 +17,11 @@ namespace MELDETIX.LimbRegrowth.Logic;
 /// </summary>
 public static class RegrowLogicManager
 {
+    private static LimbInfoHub[] LimbInfosOf(AbstractCallsigner Caller, LimbBehaviour limbBehaviour)
+    {
+        return Caller != null ? Caller.LimbSerGetter : CacheLimbInfo.GetLimbInformation(limbBehaviour.Person);
+    }
+
     /// <summary>
     /// Returns the limb's existing joint, or adds a fresh HingeJoint2D only when the cached joint
     /// info was inited; otherwise returns null so callers skip joint setup.
@@ -28,7 +33,7 @@ public static class RegrowLogicManager
 
         // Throws if the limb's path has no entry in the cached array, because the lookup uses
         // First().
-        if (RegrowTools.ExtractlmbInfoFromHub(Caller.LimbSerGetter, limbBehaviour).JointAndNodeInfo.HingeJointInfo.Inited)
+        if (RegrowTools.ExtractlmbInfoFromHub(LimbInfosOf(Caller, limbBehaviour), limbBehaviour).JointAndNodeInfo.HingeJointInfo.Inited)
         {
             limbBehaviour.Joint = limbBehaviour.gameObject.AddComponent<HingeJoint2D>();
             limbBehaviour.HasJoint = true;
@@ -109,7 +114,10 @@ public static class RegrowLogicManager
     /// </summary>
     public static void FixJoint(AbstractCallsigner Caller, LimbBehaviour limbBehaviour)
     {
-        LimbInfoHub actualLimbinfo = RegrowTools.ExtractlmbInfoFromHub(Caller.LimbSerGetter, limbBehaviour);
+        // With no caller, the person's cached limb info and the limb's own person stand in.
+        LimbInfoHub[] limbInfos = LimbInfosOf(Caller, limbBehaviour);
+        PersonBehaviour person = Caller != null ? Caller.Pers : limbBehaviour.Person;
+        LimbInfoHub actualLimbinfo = RegrowTools.ExtractlmbInfoFromHub(limbInfos, limbBehaviour);
         LmbJointInfo lmbjointinfo = actualLimbinfo.JointAndNodeInfo.HingeJointInfo;
         LimbBehaviour connectedBody = null;
         
@@ -117,7 +125,7 @@ public static class RegrowLogicManager
         {
             // First() throws when no hinged neighbour is active, and the empty catch turns that
             // into the else branch.
-            connectedBody = RegrowTools.ComputePFromDic(Caller.Pers, lmbjointinfo.AttachedHingePaths.Where(path => RegrowTools.ComputePFromDic(Caller.Pers, path).gameObject.activeSelf).First());
+            connectedBody = RegrowTools.ComputePFromDic(person, lmbjointinfo.AttachedHingePaths.Where(path => RegrowTools.ComputePFromDic(person, path).gameObject.activeSelf).First());
         }
         catch { }
         
@@ -129,7 +137,7 @@ public static class RegrowLogicManager
             HingeJoint2D joint = GetEmptyJoint(Caller, connectedBody);
             if (joint != null)
             {
-                LmbJointInfo connBodyjointinfo = RegrowTools.ExtractlmbInfoFromHub(Caller.LimbSerGetter, connectedBody).JointAndNodeInfo.HingeJointInfo;
+                LmbJointInfo connBodyjointinfo = RegrowTools.ExtractlmbInfoFromHub(limbInfos, connectedBody).JointAndNodeInfo.HingeJointInfo;
 
                 // Auto-configure is switched off so the stored anchors are used as they stand;
                 // AnchorFixer later puts back the recorded setting.
@@ -137,7 +145,7 @@ public static class RegrowLogicManager
                 joint.anchor = connBodyjointinfo.Anchor;
                 joint.connectedAnchor = connBodyjointinfo.ConnectedAnchor;
 
-                connectedBody.BreakingThreshold = RegrowTools.ExtractlmbInfoFromHub(Caller.LimbSerGetter, connectedBody).DamageAndVisualInfo.BreakingThreshold;
+                connectedBody.BreakingThreshold = RegrowTools.ExtractlmbInfoFromHub(limbInfos, connectedBody).DamageAndVisualInfo.BreakingThreshold;
                 joint.breakForce = connBodyjointinfo.BreakForce;
                 joint.breakTorque = connBodyjointinfo.BreakTorque;
                 joint.limits = connBodyjointinfo.JointAngleLimits;
@@ -165,7 +173,7 @@ public static class RegrowLogicManager
             // Without an inited record the limb had no joint of its own, so it is left unattached.
             if (lmbjointinfo.Inited)
             {
-                LimbBehaviour connectedBodyPrevious = RegrowTools.ComputePFromDic(Caller.Pers, lmbjointinfo.ConnectedBodyPath);
+                LimbBehaviour connectedBodyPrevious = RegrowTools.ComputePFromDic(person, lmbjointinfo.ConnectedBodyPath);
                 if (connectedBodyPrevious.gameObject.activeSelf)
                 {
                     limbBehaviour.transform.position = connectedBodyPrevious.transform.position;
@@ -201,7 +209,7 @@ public static class RegrowLogicManager
         }
         
         // Runs in every branch so the regrown parts do not collide with the rest of the person.
-        UtilityCoreMethods.NoChildCollide(Caller.Pers.gameObject);
+        UtilityCoreMethods.NoChildCollide(person.gameObject);
     }
 
     /// <summary>

@@ -81,7 +81,7 @@ public static class RegrowTools
         }
     }
     
-    public static string ComputePathSE(Transform start, Transform end)
+    public static string ComputePathSE(this Transform start, Transform end)
     {
         // The cache is keyed only on end, so a later call with a different start still returns the
         // first path stored.

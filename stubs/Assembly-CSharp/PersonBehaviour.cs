@@ -142,7 +142,7 @@ public class LimbBehaviour : MonoBehaviour
     }
 
     // The host's "Slice" message: the limb is cut off and stays where it is, detached.
-    private void Slice()
+    public void Slice()
     {
         Detach();
     }

@@ -135,20 +135,11 @@ public class PhysicalBehaviour : MonoBehaviour
         }
     }
 
-    // The host's disintegration: the object stops colliding, showing and moving, is counted, cut
-    // off from its person if it is a limb, and goes inactive.
+    // The host's disintegration: the object is counted, cut off from its person if it is a limb,
+    // and goes inactive.
     public void Disintegrate()
     {
         isDisintegrated = true;
-        foreach (Collider2D collider in GetComponentsInChildren<Collider2D>())
-        {
-            collider.enabled = false;
-        }
-        foreach (Renderer renderer in GetComponentsInChildren<Renderer>())
-        {
-            renderer.enabled = false;
-        }
-        rigidbody.simulated = false;
         DisintegrationCounterBehaviour counter = transform.root.GetComponent<DisintegrationCounterBehaviour>();
         if (counter)
         {

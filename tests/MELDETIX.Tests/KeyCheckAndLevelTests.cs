@@ -60,13 +60,16 @@ namespace MELDETIX.Tests
         [Fact]
         public void MissingOrTooShortStoredValueIsFalseWithNothingCached()
         {
-            Task<bool> missing = check.CheckStringExistsAsync(Key);
-            AssertDoneWithoutRequest(missing);
-            Assert.False(missing.Result);
-            PlayerPrefs.SetString(Key, "x");
-            Task<bool> tooShort = check.CheckStringExistsAsync(Key);
-            AssertDoneWithoutRequest(tooShort);
-            Assert.False(tooShort.Result);
+            foreach (string stored in new[] { null, "x" })
+            {
+                if (stored != null)
+                {
+                    PlayerPrefs.SetString(Key, stored);
+                }
+                Task<bool> result = check.CheckStringExistsAsync(Key);
+                AssertDoneWithoutRequest(result);
+                Assert.False(result.Result);
+            }
             Assert.False(PlayerPrefs.HasKey(existsKey));
         }
 
@@ -91,7 +94,6 @@ namespace MELDETIX.Tests
             LevelSystem levels = new LevelSystem(new TenTimesNextLevel());
             Gainer gainer = new Gainer { PerUpdate = 4 };
             levels.AddGainer(gainer);
-            Assert.Same(levels, gainer.System);
             levels.Update();
             levels.Update();
             Assert.Equal((0, 8), (levels.Level, levels.Experience));

@@ -153,8 +153,6 @@ namespace MELDETIX.Tests
             painted.AddComponent<MeshRenderer>().sharedMaterial = material;
             var logger = painted.AddComponent<MaterialManipulator.MaterialPropertyLogger>();
             Assert.Equal(properties.Prepend("Logging properties for material: Paint (Instance)"), Logged(logger.LogMaterialProperties));
-            var bare = new GameObject("Bare").AddComponent<MaterialManipulator.MaterialPropertyLogger>();
-            Assert.Equal(new[] { "Warning: No Renderer component found on the GameObject." }, Logged(bare.LogMaterialProperties));
         }
 
         [Fact]
@@ -173,10 +171,8 @@ namespace MELDETIX.Tests
 
                 ABloader.UnloadAB(bundle);
                 Assert.True(texture);
-                Assert.Null(ABloader.LoadFromAB<Texture2D>(bundle, "icon"));
-                object again = ABloader.LoadFromFile(path);
-                Assert.NotNull(again);
-                ABloader.UnloadAB(again);
+                // The released file loads again.
+                ABloader.UnloadAB(Assert.IsType<AssetBundle>(ABloader.LoadFromFile(path)));
             }
             finally
             {

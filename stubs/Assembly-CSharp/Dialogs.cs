@@ -140,10 +140,4 @@ public class ColorpickerDialogBehaviour : MonoBehaviour
         IsOpen = false;
         OnApply.Invoke(chosen);
     }
-
-    public void Cancel()
-    {
-        IsOpen = false;
-        OnCancel.Invoke();
-    }
 }

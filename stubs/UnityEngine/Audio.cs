@@ -19,17 +19,6 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public float spatialBlend { get; set; }
-        public bool isPlaying { get; private set; }
-
-        public void Play()
-        {
-            isPlaying = clip != null && isActiveAndEnabled;
-        }
-
-        public void Stop()
-        {
-            isPlaying = false;
-        }
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {

@@ -92,9 +92,9 @@ namespace UnityEngine
                 coroutines.Add(coroutine);
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, Coroutine only)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
-            foreach (Coroutine coroutine in coroutines.Where(c => c.owner == (object)owner && (only == null || c == only)).ToArray())
+            foreach (Coroutine coroutine in coroutines.Where(c => c.owner == (object)owner).ToArray())
             {
                 coroutine.done = true;
                 coroutines.Remove(coroutine);

@@ -81,7 +81,7 @@ namespace UnityEngine
 
         internal override void OnDeactivated()
         {
-            Frames.StopCoroutines(this, null);
+            Frames.StopCoroutines(this);
             if (enableCalled)
             {
                 enableCalled = false;
@@ -109,7 +109,7 @@ namespace UnityEngine
                 enableCalled = false;
                 CallMessage("OnDisable");
             }
-            Frames.StopCoroutines(this, null);
+            Frames.StopCoroutines(this);
             if (awoken)
                 CallMessage("OnDestroy");
             live.Remove(this);
@@ -130,13 +130,5 @@ namespace UnityEngine
             Frames.AddCoroutine(coroutine);
             return coroutine;
         }
-
-        public void StopCoroutine(Coroutine coroutine)
-        {
-            if (coroutine != null)
-                Frames.StopCoroutines(this, coroutine);
-        }
-
-        public void StopAllCoroutines() => Frames.StopCoroutines(this, null);
     }
 }

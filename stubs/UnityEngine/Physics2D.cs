@@ -50,22 +50,6 @@ namespace UnityEngine
         public static implicit operator LayerMask(int intVal) => new LayerMask { mask = intVal };
 
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? string.Empty : string.Empty;
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int result = 0;
-            foreach (string layerName in layerNames)
-            {
-                int layer = NameToLayer(layerName);
-                if (layer >= 0)
-                {
-                    result |= 1 << layer;
-                }
-            }
-            return result;
-        }
     }
 
     public struct Bounds
@@ -86,17 +70,10 @@ namespace UnityEngine
     public class Rigidbody2D : Component
     {
         public Vector2 velocity { get; set; }
-        public float angularVelocity { get; set; }
         public RigidbodyType2D bodyType { get; set; } = RigidbodyType2D.Dynamic;
         public bool simulated { get; set; } = true;
         public float mass { get; set; } = 1f;
         public float gravityScale { get; set; } = 1f;
-
-        public bool isKinematic
-        {
-            get => bodyType == RigidbodyType2D.Kinematic;
-            set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic;
-        }
 
         /// <summary>
         /// The body's pose is its transform's, as there is no solver to keep a pose of its own.
@@ -300,7 +277,6 @@ namespace UnityEngine
         public int contactCount => contactPoints.Length;
         public ContactPoint2D[] contacts => (ContactPoint2D[])contactPoints.Clone();
 
-        public ContactPoint2D GetContact(int index) => contactPoints[index];
 
         public int GetContacts(ContactPoint2D[] contacts)
         {
@@ -312,7 +288,6 @@ namespace UnityEngine
 
     public static class Physics2D
     {
-        public const int AllLayers = -1;
         public const int DefaultRaycastLayers = ~(1 << 2);
 
         private static readonly HashSet<(int, int)> ignored = new HashSet<(int, int)>();

@@ -203,7 +203,6 @@ namespace UnityEngine
 
         public ShaderPropertyType GetPropertyType(int propertyIndex) => properties[propertyIndex].type;
 
-        public int FindPropertyIndex(string propertyName) => properties.FindIndex(p => p.name == propertyName);
 
         internal object GetDefault(int propertyIndex) => properties[propertyIndex].value;
     }
@@ -258,13 +257,6 @@ namespace UnityEngine
             set => SetColor("_Color", value);
         }
 
-        public Texture mainTexture
-        {
-            get => GetTexture("_MainTex");
-            set => SetTexture("_MainTex", value);
-        }
-
-        public bool HasProperty(string propertyName) => shader.FindPropertyIndex(propertyName) >= 0;
 
         public void SetFloat(string propertyName, float value) => floats[propertyName] = value;
 
@@ -337,15 +329,11 @@ namespace UnityEngine
         public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
-
         public int positionCount
         {
             get => positions.Length;
             set => Array.Resize(ref positions, value);
         }
-
-        public void SetPosition(int index, Vector3 position) => positions[index] = position;
 
         public Vector3 GetPosition(int index) => positions[index];
 
@@ -355,13 +343,6 @@ namespace UnityEngine
         public void SetPositions(Vector3[] newPositions)
         {
             Array.Copy(newPositions, positions, Math.Min(newPositions.Length, positions.Length));
-        }
-
-        public int GetPositions(Vector3[] result)
-        {
-            int count = Math.Min(result.Length, positions.Length);
-            Array.Copy(positions, result, count);
-            return count;
         }
     }
 }

@@ -30,8 +30,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => children.Count;
-
         public Transform GetChild(int index) => children[index];
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
@@ -49,16 +47,6 @@ namespace UnityEngine
                     return null;
             }
             return current;
-        }
-
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform current = this; current != null; current = current.parentField)
-            {
-                if (current == other)
-                    return true;
-            }
-            return false;
         }
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
@@ -98,12 +86,6 @@ namespace UnityEngine
             set => rotation = Quaternion.Euler(value);
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => localRotation.eulerAngles;
-            set => localRotation = Quaternion.Euler(value);
-        }
-
         public Vector3 lossyScale => parentField != null ? Vector3.Scale(parentField.lossyScale, localScale) : localScale;
 
         public Vector3 up => rotation * Vector3.up;
@@ -126,7 +108,5 @@ namespace UnityEngine
         }
 
         public Vector3 TransformVector(Vector3 vector) => TransformPoint(vector) - TransformPoint(Vector3.zero);
-
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
     }
 }

@@ -15,7 +15,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => listeners.Add(call);
 
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
 
         public void RemoveAllListeners() => listeners.Clear();
 
@@ -34,7 +33,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
 
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
 
         public void RemoveAllListeners() => listeners.Clear();
 

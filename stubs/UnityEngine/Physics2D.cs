@@ -106,7 +106,6 @@ namespace UnityEngine
 
     public struct ContactFilter2D
     {
-        public bool useTriggers;
         public bool useLayerMask;
         public LayerMask layerMask;
     }
@@ -114,8 +113,6 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public Vector2 offset { get; set; }
-
-        public bool isTrigger { get; set; }
 
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
 
@@ -205,10 +202,6 @@ namespace UnityEngine
                     continue;
                 }
                 if (contactFilter.useLayerMask && (contactFilter.layerMask & (1 << other.gameObject.layer)) == 0)
-                {
-                    continue;
-                }
-                if (!contactFilter.useTriggers && other.isTrigger)
                 {
                     continue;
                 }

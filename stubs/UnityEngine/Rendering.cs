@@ -45,7 +45,6 @@ namespace UnityEngine
         {
             base.width = width;
             base.height = height;
-            format = textureFormat;
             int count = 1;
             if (mipChain)
             {
@@ -60,8 +59,6 @@ namespace UnityEngine
                 mips[level] = new Color32[MipWidth(level) * MipHeight(level)];
             }
         }
-
-        public TextureFormat format { get; }
 
         public int mipmapCount => mips.Length;
 

@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> all = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
-        internal bool keptOnLoad;
         private bool activeSelfField = true;
 
         public int layer;

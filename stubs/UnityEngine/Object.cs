@@ -58,14 +58,10 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// There are no scene loads here; the object is only marked to outlive them.
+        /// No scene is ever loaded here, so every object already outlives scene loads.
         /// </summary>
         public static void DontDestroyOnLoad(Object target)
         {
-            if (target is Component component)
-                target = component.gameObject;
-            if (target is GameObject gameObject)
-                gameObject.transform.root.gameObject.keptOnLoad = true;
         }
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();

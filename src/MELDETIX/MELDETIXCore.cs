@@ -11,7 +11,7 @@ namespace MELDETIX
     public static class MELDETIXCore
     {
         /// <summary>
-        /// Callsigners by the transform they registered under (AbstractCallsigner.Start/OnDestroy).
+        /// Callsigners by the root transform they registered under (AbstractCallsigner.Start/OnDestroy).
         /// </summary>
         public static Dictionary<Transform, AbstractCallsigner> RegrowsSystemUsers = new Dictionary<Transform, AbstractCallsigner>();
 

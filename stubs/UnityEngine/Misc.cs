@@ -1,4 +1,4 @@
-// Stand-in of Unity's Debug, PlayerPrefs, KeyCode and inspector/component attributes for running the mod library without Unity.
+// Stand-in of Unity's Debug, MissingReferenceException, PlayerPrefs, KeyCode and inspector/component attributes for running the mod library without Unity.
 using System;
 using System.Collections.Generic;
 
@@ -52,6 +52,13 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute
     {
+    }
+
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message)
+        {
+        }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -286,11 +286,14 @@ namespace UnityEngine
 
         /// <summary>
         /// The first read gives this renderer a copy of its shared material, named "... (Instance)", and keeps using it.
+        /// Read on a destroyed renderer, it throws, as Unity does.
         /// </summary>
         public Material material
         {
             get
             {
+                if (destroyed)
+                    throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
                 if (sharedMaterial != null && !ReferenceEquals(sharedMaterial, instance))
                 {
                     instance = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };

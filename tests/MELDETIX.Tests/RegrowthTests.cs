@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using MELDETIX.LimbRegrowth.Control;
 using MELDETIX.LimbRegrowth.Core;
@@ -52,6 +53,16 @@ namespace MELDETIX.Tests
             }
         }
 
+        /// <summary>
+        /// Keeps the user arguments that each regrown limb was reported with.
+        /// </summary>
+        private sealed class ArgumentsRecorder : BasicActivatorCallsigner
+        {
+            public readonly List<List<object>> Arguments = new List<List<object>>();
+
+            public override void OnRegrowthLimb(LimbBehaviour limbBehaviour, List<object> arg = null) => Arguments.Add(arg);
+        }
+
         private T AddCallsigner<T>() where T : AbstractCallsigner
         {
             var callsigner = person.gameObject.AddComponent<T>();
@@ -91,7 +102,7 @@ namespace MELDETIX.Tests
         [Fact]
         public void RegrowFromStrategyGrowsOneLimbAndRegrowthAllTheRestOneAFrame()
         {
-            var callsigner = AddCallsigner<BasicActivatorCallsigner>();
+            var callsigner = AddCallsigner<ArgumentsRecorder>();
             var arm = new Recorded(Limb(person, "UpperArm"));
             var foot = new Recorded(Limb(person, "Foot"));
             Limb(person, "UpperArm").Crush();
@@ -108,6 +119,23 @@ namespace MELDETIX.Tests
             // This callsigner restores no health: the crushed arm comes back as it was left.
             arm.AssertRegrown(Limb(person, "UpperArm"), healed: false);
             foot.AssertRegrown(Limb(person, "Foot"));
+            Assert.Null(callsigner.Arguments[0]);
+            Assert.Equal(4, callsigner.Arguments.Count(a => a != null && a.SequenceEqual(new object[] { "RegrowAll" })));
+        }
+
+        [Fact]
+        public void PassiveRegrowthGoesOnWhenTheRendererOfAFadingLimbIsDestroyed()
+        {
+            var callsigner = AddCallsigner<PassiveCallsigner>();
+            Limb(person, "UpperArm").Crush();
+            Limb(person, "UpperLeg").Crush();
+            for (int i = 0; i < 100 && callsigner._inRegrowth.Count == 0; i++)
+                Frames.Run(1);
+            Object.Destroy(callsigner._inRegrowth[0].SkinMaterialHandler.renderer);
+
+            for (int i = 0; i < 3000 && person.Limbs.Any(l => !l.gameObject.activeSelf); i++)
+                Frames.Run(1);
+            Assert.All(person.Limbs, l => Assert.True(l.gameObject.activeSelf, l.name));
         }
 
         [Fact]

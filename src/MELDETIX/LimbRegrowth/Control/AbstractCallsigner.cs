@@ -145,11 +145,10 @@ namespace MELDETIX.LimbRegrowth.Control
         /// </summary>
         protected virtual void Start()
         {
-            // Registered under this transform, while OnDestroy removes the entry under
-            // transform.root; the two keys only match when the component sits on the root object.
-            if (!MELDETIXCore.RegrowsSystemUsers.ContainsKey(transform))
+            // Registered under transform.root, the key that OnDestroy removes and GetRegrowSystem reads.
+            if (!MELDETIXCore.RegrowsSystemUsers.ContainsKey(transform.root))
             {
-                MELDETIXCore.RegrowsSystemUsers.Add(transform, this);
+                MELDETIXCore.RegrowsSystemUsers.Add(transform.root, this);
             }
             CollectInformationNew();
             AfterStart();

@@ -96,15 +96,17 @@ namespace MELDETIX.LimbRegrowth.Control
                 while (progress < 1f)
                 {
                     yield return new WaitForSeconds(T_ProgStep);
+                    // A renderer destroyed meanwhile ends the fade, so the limb still leaves the list.
+                    if (!renderer) break;
                     // Progress falls from 1 toward 0 in steps of A_ProgStep, which fades the acid
                     // look away.
                     renderer.material.SetFloat("_AcidProgress", 1 - progress);
                     progress += A_ProgStep;
                 }
 
-                // The original bone texture is restored only after the loop ends; if the coroutine
-                // stops early, the blank texture stays.
-                renderer.material.SetTexture("_BoneTex", originalTexture);
+                // The original bone texture is restored once the loop ends, and the blank one freed.
+                if (renderer) renderer.material.SetTexture("_BoneTex", originalTexture);
+                Destroy(emptyTexture);
             }
             else
             {

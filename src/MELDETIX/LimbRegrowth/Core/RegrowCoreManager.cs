@@ -147,7 +147,7 @@ namespace MELDETIX.LimbRegrowth.Core
             }
             // A limit of 1 regrows only the given limb per call; further limbs come from later
             // calls.
-            RegrowthIterate(Caller, limb, null, null, 1);
+            RegrowthIterate(Caller, limb, args, null, 1);
         }
         /// <param name="Caller">Сенсор обработки регенерации</param>
         /// <param name="initialLimb">Первая часть, на которую произойдёт вызов регенерации</param>

@@ -43,8 +43,8 @@ public static class CacheLimbInfo
             
         LimbInfoHub[] limbsInfo = CreateLimbsInfo(person);
             
-        // Add throws if the person got cached during the wait.
-        Cached.Add(person, limbsInfo);
+        // A snapshot taken during the wait is kept.
+        Cached.TryAdd(person, limbsInfo);
     }
 
     /// <summary>

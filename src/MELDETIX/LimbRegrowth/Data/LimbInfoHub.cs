@@ -101,9 +101,8 @@ public struct LimbInfoHub
         string destructibleLimbOF;
         try
         {
-            // Limbs without a ShatteredObjectGenerator throw inside the lambda, and the catch then
-            // records an empty string for the whole search.
-            LimbBehaviour destructibleOf = limbBehaviour.Person.Limbs.FirstOrDefault(lb => lb.GetComponent<ShatteredObjectGenerator>().ConnectTo == limbBehaviour.PhysicalBehaviour.rigidbody);
+            // Limbs without a ShatteredObjectGenerator are passed over.
+            LimbBehaviour destructibleOf = limbBehaviour.Person.Limbs.FirstOrDefault(lb => lb.TryGetComponent(out ShatteredObjectGenerator generator) && generator.ConnectTo == limbBehaviour.PhysicalBehaviour.rigidbody);
             destructibleLimbOF = destructibleOf != null ? RegrowTools.ComputePathSE(destructibleOf.transform.root, destructibleOf.transform) : string.Empty;
         }
         catch

@@ -165,7 +165,7 @@ public static class RegrowLogicManager
                 // Speed 0 with the limb's strength holds the joint still instead of spinning it.
                 joint.motor = new JointMotor2D { maxMotorTorque = connectedBody.MotorStrength, motorSpeed = 0f };
 
-                MELDETIXCore.IEnumStarter.StartCoroutine(AnchorFixer(limbBehaviour, lmbjointinfo));
+                MELDETIXCore.IEnumStarter.StartCoroutine(AnchorFixer(connectedBody, connBodyjointinfo));
             }
         }
         else

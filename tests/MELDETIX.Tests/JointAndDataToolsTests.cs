@@ -126,6 +126,8 @@ namespace MELDETIX.Tests
             }
             Assert.Contains("Error: File Nobody not found", log.ToString());
 
+            // A limb of the file that this person lacks is passed over; the rest still apply.
+            Limb(other, "Head").name = "Skull";
             LimbDataManager.ImportAndApplyLimbData(ModFolder, other.transform, "Human");
             Assert.Equal(new Vector2(0f, 0.25f), otherKnee.anchor);
             Frames.Run(5);

@@ -171,7 +171,7 @@ namespace MELDETIX.Tests
 
             SliderJoint2D joint = blade.GetComponent<SliderJoint2D>();
             Assert.Same(head.rigidbody, joint.connectedBody);
-            Assert.Equal(90f, joint.angle);
+            Assert.Equal(-90f, joint.angle);
             Assert.Equal(0.2f, joint.limits.max);
             PhysicalBehaviour.Penetration penetration = Assert.Single(blade.penetrations);
             Assert.True(penetration.Active);

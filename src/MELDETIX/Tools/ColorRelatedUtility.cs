@@ -27,6 +27,8 @@ namespace MELDETIX.Tools
 
             // 获取纹理的所有像素
             Color32[] pixels = texture.GetPixels32();
+            // The cropped copy is only read, so it is freed at once.
+            UnityEngine.Object.Destroy(texture);
 
             // 使用字典来记录每种颜色的出现次数
             Dictionary<Color32, int> colorCount = new Dictionary<Color32, int>();
@@ -96,7 +98,6 @@ namespace MELDETIX.Tools
 
             // 将像素数据设置到新的 Texture2D 中
             croppedTexture.SetPixels(pixels);
-            // Each call allocates a new texture that is never destroyed.
             croppedTexture.Apply();
 
             return croppedTexture;

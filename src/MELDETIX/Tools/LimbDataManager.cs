@@ -170,6 +170,8 @@ namespace MELDETIX.Tools
             {
                 // Находим сустав по имени
                 LimbBehaviour limb = Array.Find(psb.Limbs, l => l.name == limbData.limbName);
+                // A limb that this person lacks, as in a file from another model, is passed over.
+                if (limb == null) continue;
                 Utility.JointController.RemakeConnectedAnchor(limb.gameObject, limbData.connectedAnchor);
                 Utility.JointController.RemakeGeneralAnchor(limb.gameObject, limbData.anchor);
             }

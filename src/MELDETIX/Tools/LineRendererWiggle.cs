@@ -156,6 +156,8 @@ namespace MELDETIX.Tools
                 instance.lineRenderer.endColor = Color.white;
                 instance.lineRenderer.startWidth = 0.1f;
                 instance.lineRenderer.endWidth = 0.1f;
+                // The material that it replaces is freed.
+                UnityEngine.Object.Destroy(instance.lineRenderer.sharedMaterial);
                 instance.lineRenderer.material = new Material(Shader.Find("Sprites/Default"));
             }
             // This rebuilds the arrays for the new segment count. For a new instance, Unity calls

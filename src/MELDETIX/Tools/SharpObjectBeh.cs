@@ -261,6 +261,15 @@ namespace MELDETIX.Tools
 			foreach (KeyValuePair<PhysicalBehaviour, SharpObjectBeh.SoftConnection> keyValuePair in this.softConnections)
 			{
 				UnityEngine.Object.Destroy(keyValuePair.Value.joint);
+				// The collision ignores pushed on lodging are undone, as the sweep does.
+				if (keyValuePair.Value.coll)
+				{
+					IgnoreCollisionStackController.IgnoreCollisionSubstituteMethod(keyValuePair.Value.coll, this.SharpCollider, false);
+					foreach (Collider2D handle in this.Handles)
+					{
+						IgnoreCollisionStackController.IgnoreCollisionSubstituteMethod(keyValuePair.Value.coll, handle, false);
+					}
+				}
 			}
 			this.softConnections.Clear();
 		}

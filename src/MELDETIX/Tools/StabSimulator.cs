@@ -161,9 +161,9 @@ namespace MELDETIX.Tools
             sliderJoint2D.connectedBody = other.rigidbody;
             sliderJoint2D.enableCollision = false;
             sliderJoint2D.useMotor = false;
-            // The sign of the root's x scale flips the reference axis. Vector2.Angle is unsigned,
-            // from 0 to 180.
-            sliderJoint2D.angle = Vector2.Angle(new Vector2(transform.root.localScale.x, 0f), incomingSharpAxis.Axis);
+            // The sign of the root's x scale flips the reference axis. The angle is signed, from
+            // -180 to 180, so an axis below the reference keeps its direction.
+            sliderJoint2D.angle = Vector2.SignedAngle(new Vector2(transform.root.localScale.x, 0f), incomingSharpAxis.Axis);
             sliderJoint2D.useLimits = true;
             sliderJoint2D.limits = new JointTranslationLimits2D
             {

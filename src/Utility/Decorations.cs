@@ -38,8 +38,8 @@ namespace Utility
             // Decals land only while the decoration is active, in alt mode and allowed to get
             // dirty.
             if (!Linked.IsActive || !Linked.IsinAltMod) return;
-            // Only the first instruction of each decal type adds a controller to the decoration
-            // object.
+            // The first instruction of each decal type adds a controller to the decoration object;
+            // later ones go to that controller.
             bool flag = !decalControllers.Any((DecalControllerBehaviour e) => e.DecalDescriptor == instruction.type);
             if (flag)
             {
@@ -47,6 +47,10 @@ namespace Utility
                 component.DecalDescriptor = instruction.type;
                 component.Decal(instruction);
                 decalControllers.Add(component);
+            }
+            else
+            {
+                decalControllers.First((DecalControllerBehaviour e) => e.DecalDescriptor == instruction.type).Decal(instruction);
             }
         }
     }
@@ -77,6 +81,10 @@ namespace Utility
                 component.DecalDescriptor = instruction.type;
                 component.Decal(instruction);
                 decalControllers.Add(component);
+            }
+            else
+            {
+                decalControllers.First((DecalControllerBehaviour e) => e.DecalDescriptor == instruction.type).Decal(instruction);
             }
         }
     }
@@ -129,6 +137,10 @@ namespace Utility
                     component.DecalDescriptor = instruction.type;
                     component.Decal(instruction);
                     piece.Add(component);
+                }
+                else
+                {
+                    piece.First((DecalControllerBehaviour e) => e.DecalDescriptor == instruction.type).Decal(instruction);
                 }
             }
 

@@ -15,7 +15,8 @@ namespace Utility
                 Destroy(this);
             }
             catch { }
-            Utils.GetOrAddComponent<OnCopyFixer>(gameObject);
+            // Destroy is deferred, so this instance is still found: a new one is added.
+            gameObject.AddComponent<OnCopyFixer>();
         }
     }
 }

@@ -50,7 +50,10 @@ namespace MELDETIX.Tests
             Assert.True(hat.activeSelf);
             ShootHead();
             ShootHead();
-            DecalInstruction decal = Assert.Single(Decals(hat));
+            // The second shot of a type goes to the controller that the first one added.
+            Assert.Single(hat.GetComponents<DecalControllerBehaviour>());
+            Assert.Equal(2, Decals(hat).Length);
+            DecalInstruction decal = Decals(hat)[1];
             Assert.Equal((head.BloodDecal, head.CirculationBehaviour.GetComputedColor(head.GetOriginalBloodType().Color)), (decal.type, decal.colourMultiplier));
             Object.Destroy(hat);
             Frames.Run(2);
@@ -85,7 +88,10 @@ namespace MELDETIX.Tests
             linked.linked = decoration;
             var dirt = new DecalInstruction(new DecalDescriptor { Name = "Dirt" }, Vector2.zero, Color.white, 1f);
             head.SendMessage("Decal", dirt);
-            Assert.Equal(dirt.type, Assert.Single(Decals(helmet)).type);
+            head.SendMessage("Decal", dirt);
+            Assert.Single(helmet.GetComponents<DecalControllerBehaviour>());
+            Assert.All(Decals(helmet), d => Assert.Equal(dirt.type, d.type));
+            Assert.Equal(2, Decals(helmet).Length);
 
             Frames.Run(5);
             head.PhysicalBehaviour.rigidbody.velocity = new Vector2(3f, 0f);
@@ -107,9 +113,9 @@ namespace MELDETIX.Tests
             head.gameObject.AddComponent<LinkedRopeDecor>().linked = rope;
             for (int i = 0; i < 6; i++)
                 ShootHead();
-            int[] perPiece = rope.clothPieces.Select(p => Decals(p.gameObject).Length).ToArray();
-            Assert.All(perPiece, n => Assert.InRange(n, 0, 1));
-            Assert.True(perPiece.Sum() >= 1);
+            // Each shot lands on one to three pieces, each piece keeping one controller a type.
+            Assert.All(rope.clothPieces, p => Assert.InRange(p.GetComponents<DecalControllerBehaviour>().Length, 0, 1));
+            Assert.InRange(rope.clothPieces.Sum(p => Decals(p.gameObject).Length), 6, 18);
         }
 
         private static ReactionData Speaker(LimbBehaviour limb, string target, params string[] lines)

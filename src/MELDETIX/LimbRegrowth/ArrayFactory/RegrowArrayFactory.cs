@@ -18,11 +18,11 @@ namespace MELDETIX.LimbRegrowth.ArrayFactory
         public static LimbBehaviour[] GetLimbToGrowArray(AbstractCallsigner Caller)
         {
             // Limbs the strategy reports as present; anything outside this set is a gap.
-            var leftArray = Caller.RegrowStrategy.GetLimbsToGrow(Caller);
-            var gappedArray = new List<LimbBehaviour>();
-            foreach (var limb in Caller.Pers.Limbs.Where(limb => !leftArray.Contains(limb)))
-                gappedArray.Add(limb);
-            return gappedArray.ToArray();
+            var presentLimbs = Caller.RegrowStrategy.GetLimbsToGrow(Caller);
+            var missingLimbs = new List<LimbBehaviour>();
+            foreach (var limb in Caller.Pers.Limbs.Where(limb => !presentLimbs.Contains(limb)))
+                missingLimbs.Add(limb);
+            return missingLimbs.ToArray();
         }
 
         /// <summary>

@@ -10,27 +10,27 @@ namespace MELDETIX.LimbRegrowth.Connections
     {
         public static List<LimbBehaviour> GetNodeConnections(LimbBehaviour startLimb, bool onlyActive=false)
         {
-            HashSet<LimbBehaviour> ittracker = new HashSet<LimbBehaviour>();
-            List<LimbBehaviour> returner = new List<LimbBehaviour>();
+            HashSet<LimbBehaviour> visited = new HashSet<LimbBehaviour>();
+            List<LimbBehaviour> connectedLimbs = new List<LimbBehaviour>();
             Stack<LimbBehaviour> stack = new Stack<LimbBehaviour>();
             stack.Push(startLimb);
             while (stack.Count > 0) {
                 LimbBehaviour limb = stack.Pop();
-                if (!ittracker.Contains(limb)) {
-                    ittracker.Add(limb);
-                    returner.Add(limb);
+                if (!visited.Contains(limb)) {
+                    visited.Add(limb);
+                    connectedLimbs.Add(limb);
                     foreach (var conLimb in limb.ConnectedLimbs) {
                     // With onlyActive set, inactive limbs are skipped, and the walk does not
                     // continue through them.
                     if (onlyActive && !conLimb.gameObject.activeSelf) continue;
                     // Only follows a link when the neighbour's node reports a connection back to
                     // this limb's node.
-                    if (conLimb.NodeBehaviour.IsConnectedTo(limb.NodeBehaviour) && !ittracker.Contains(conLimb))
+                    if (conLimb.NodeBehaviour.IsConnectedTo(limb.NodeBehaviour) && !visited.Contains(conLimb))
                             stack.Push(conLimb);
                     }
                 }
             }
-            return returner;
+            return connectedLimbs;
         }
         public static LimbBehaviour[] GetAllConnectedNodes(LimbInfoHub[] oldinfoArray, LimbBehaviour limb, bool refresh = false)
         {

@@ -61,7 +61,7 @@ namespace MELDETIX.LimbRegrowth.Control
         public LimbBehaviour GetRoot()
         {
             // Returns null if no limb is marked as the root node.
-            return Pers.Limbs.FirstOrDefault<LimbBehaviour>(l => l.NodeBehaviour.IsRoot);
+            return Pers.Limbs.FirstOrDefault(l => l.NodeBehaviour.IsRoot);
         }
         public void CollectInformationNew()
         {
@@ -138,7 +138,7 @@ namespace MELDETIX.LimbRegrowth.Control
             // just by overriding those properties.
             RegrowStrategy = Activator.CreateInstance(StrategyType) as IRegrowStrategy;
             DestroyStrategy = Activator.CreateInstance(DestroyType) as ILimbDestroyer;
-            this.disinfo = base.gameObject.GetComponent<DisintegrationCounterBehaviour>();
+            disinfo = gameObject.GetComponent<DisintegrationCounterBehaviour>();
         }
         /// <summary>
         /// Start

@@ -109,8 +109,8 @@ namespace MELDETIX.LimbRegrowth.Core
             float amount = limb.CirculationBehaviour.GetAmount(limb.GetOriginalBloodType());
             // Tops the original blood type up to 1; if the limb already holds 1 or more, zero is
             // added. For example, 0.3 present gives 0.7 added.
-            float pula = Mathf.Max(0.0f, 1 - amount);
-            limb.CirculationBehaviour.AddLiquid(limb.GetOriginalBloodType(), pula);
+            float topUp = Mathf.Max(0.0f, 1 - amount);
+            limb.CirculationBehaviour.AddLiquid(limb.GetOriginalBloodType(), topUp);
             //NoDirty
             limb.BruiseCount = 0;
             // Wound counters are zeroed so the limb no longer shows or counts earlier hits.
@@ -133,15 +133,14 @@ namespace MELDETIX.LimbRegrowth.Core
         {
             // Taken before any destruction, so the loop below works on the limbs that were missing
             // when regrowth started.
-            var LimbsToDestroy = RegrowArrayFactory.GetLimbToGrowArray(Caller);
+            var limbsToDestroy = RegrowArrayFactory.GetLimbToGrowArray(Caller);
             if (Caller.disinfo != null)
             {
-                var disInfo = Caller.disinfo;
-                foreach (var item in LimbsToDestroy)
+                foreach (var item in limbsToDestroy)
                 {
                     // Set to the array length minus one on every pass, so the value does not
                     // change from one item to the next.
-                    disInfo.DisintegrationCount = LimbsToDestroy.Length - 1;
+                    Caller.disinfo.DisintegrationCount = limbsToDestroy.Length - 1;
                     Caller.DestroyStrategy.Destroy(item, Caller);
                 }
             }
@@ -197,11 +196,11 @@ namespace MELDETIX.LimbRegrowth.Core
                 // stay on the restored limb.
                 if (currentLimb.gameObject.TryGetComponent(out GripBehaviour gripBehaviour)) { gripBehaviour.DropObject(); }
                 if (currentLimb.gameObject.TryGetComponent(out GoreStringBehaviour goreStringBehaviour)) { goreStringBehaviour.DestroyJoint(); }
-                if (currentLimb.transform.root.gameObject.TryGetComponent(out AudioSourceTimeScaleBehaviour AudioInvromentManager))
+                if (currentLimb.transform.root.gameObject.TryGetComponent(out AudioSourceTimeScaleBehaviour audioTimeScale))
                 {
                     // Calls Start again through reflection so the audio component reinitialises
                     // after the limb returns.
-                    Utility.UtilityMethods.InvokeMethodRef(AudioInvromentManager, "Start", new object[0]);
+                    Utility.UtilityMethods.InvokeMethodRef(audioTimeScale, "Start");
                 }
                 Caller.OnRegrowthLimb(currentLimb, args);
             }

@@ -141,10 +141,10 @@ namespace MELDETIX.LimbRegrowth.Data
             }
             // Finds the limbs whose hinge joint connects to this limb, so their joints can be
             // reattached later.
-            var HingesUser = limbBehaviour.ConnectedLimbs.Where(cl => cl.Joint != null && cl.Joint.connectedBody.transform == limbBehaviour.transform).ToArray();
-            AttachedHingePaths = new string[HingesUser.Length];
-            for (int i = 0; i < HingesUser.Length; i++)
-                AttachedHingePaths[i] = limbBehaviour.transform.root.ComputePathSE(HingesUser[i].transform);
+            var hingedLimbs = limbBehaviour.ConnectedLimbs.Where(cl => cl.Joint != null && cl.Joint.connectedBody.transform == limbBehaviour.transform).ToArray();
+            AttachedHingePaths = new string[hingedLimbs.Length];
+            for (int i = 0; i < hingedLimbs.Length; i++)
+                AttachedHingePaths[i] = limbBehaviour.transform.root.ComputePathSE(hingedLimbs[i].transform);
         }
         public bool wasInitiallyAuto;
         public bool Inited;

@@ -51,24 +51,24 @@ public struct LimbInfoHub
         
         string[] pushesToPath = limbBehaviour.CirculationBehaviour.PushesTo.Select(pt => RegrowTools.ComputePathSE(pt.transform.root, pt.transform)).ToArray();
         string sourcePath;
-        int circulationBehIndex;
+        int indexInSource;
         if (limbBehaviour.CirculationBehaviour.Source != null)
         {
             sourcePath = RegrowTools.ComputePathSE(limbBehaviour.CirculationBehaviour.Source.transform.root, limbBehaviour.CirculationBehaviour.Source.transform);
             // The limb's slot in its source's PushesTo list; 0 is stored when there is no source.
-            circulationBehIndex = limbBehaviour.CirculationBehaviour.Source.PushesTo.ToList().IndexOf(limbBehaviour.CirculationBehaviour);
+            indexInSource = limbBehaviour.CirculationBehaviour.Source.PushesTo.ToList().IndexOf(limbBehaviour.CirculationBehaviour);
         }
         else
         {
             sourcePath = string.Empty;
-            circulationBehIndex = 0;
+            indexInSource = 0;
         }
         
         string nearestLimbToBrainPath = limbBehaviour.NearestLimbToBrain ? RegrowTools.ComputePathSE(limbBehaviour.NearestLimbToBrain.transform.root, limbBehaviour.NearestLimbToBrain.transform) : string.Empty;
         
         int distanceToBrain = limbBehaviour.DistanceToBrain;
 
-        return new LimbCirculationInfo(connectedLimbsPath, pushesToPath, sourcePath, circulationBehIndex, nearestLimbToBrainPath, distanceToBrain);
+        return new LimbCirculationInfo(connectedLimbsPath, pushesToPath, sourcePath, indexInSource, nearestLimbToBrainPath, distanceToBrain);
     }
     
     private static LimbJointAndNodeInfo CollectJointAndNodeInfo(LimbBehaviour limbBehaviour)
@@ -92,40 +92,39 @@ public struct LimbInfoHub
     {
         float breakingThreshold = limbBehaviour.BreakingThreshold;
         
-        string onDismemberConnectToTo;
+        string shatteredConnectedTo;
         if (limbBehaviour.TryGetComponent<ShatteredObjectGenerator>(out var shatteredObjectGenerator) && shatteredObjectGenerator.ConnectTo != null)
-            onDismemberConnectToTo = RegrowTools.ComputePathSE(shatteredObjectGenerator.ConnectTo.transform.root, shatteredObjectGenerator.ConnectTo.transform);
+            shatteredConnectedTo = RegrowTools.ComputePathSE(shatteredObjectGenerator.ConnectTo.transform.root, shatteredObjectGenerator.ConnectTo.transform);
         else
-            onDismemberConnectToTo = string.Empty;
+            shatteredConnectedTo = string.Empty;
 
-        string destructibleLimbOF;
+        string shatteredParent;
         try
         {
             // Limbs without a ShatteredObjectGenerator are passed over.
             LimbBehaviour destructibleOf = limbBehaviour.Person.Limbs.FirstOrDefault(lb => lb.TryGetComponent(out ShatteredObjectGenerator generator) && generator.ConnectTo == limbBehaviour.PhysicalBehaviour.rigidbody);
-            destructibleLimbOF = destructibleOf != null ? RegrowTools.ComputePathSE(destructibleOf.transform.root, destructibleOf.transform) : string.Empty;
+            shatteredParent = destructibleOf != null ? RegrowTools.ComputePathSE(destructibleOf.transform.root, destructibleOf.transform) : string.Empty;
         }
         catch
         {
-            destructibleLimbOF = string.Empty;
+            shatteredParent = string.Empty;
         }
         
         // Paths of the gore strings on other limbs that attach to this limb's rigidbody.
         string[] createdGoreScripts = limbBehaviour.Person.Limbs
             .Where(lb => lb.GetComponent<GoreStringBehaviour>() != null)
             .Where(gore => gore.GetComponent<GoreStringBehaviour>().Other == limbBehaviour.PhysicalBehaviour.rigidbody)
-            .ToArray()
             .Select(gs => RegrowTools.ComputePathSE(gs.transform.root, gs.transform))
             .ToArray();
         
         SpriteRenderer spriteRenderer = limbBehaviour.PhysicalBehaviour.spriteRenderer;
         string sortingLayerName = spriteRenderer.sortingLayerName;
-        int sortingOrderLayerIndex = spriteRenderer.sortingOrder;
+        int sortingOrder = spriteRenderer.sortingOrder;
 
         bool isZombie = limbBehaviour.IsZombie;
         
         float motorStrength = limbBehaviour.MotorStrength;
         
-        return new LimbDamageAndVisualInfo(breakingThreshold, onDismemberConnectToTo, destructibleLimbOF, createdGoreScripts, sortingLayerName, sortingOrderLayerIndex, isZombie, motorStrength);
+        return new LimbDamageAndVisualInfo(breakingThreshold, shatteredConnectedTo, shatteredParent, createdGoreScripts, sortingLayerName, sortingOrder, isZombie, motorStrength);
     }
 }

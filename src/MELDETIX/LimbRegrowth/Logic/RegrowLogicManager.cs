@@ -276,7 +276,7 @@ public static class RegrowLogicManager
     private static void ConnectedLimbsFix(AbstractCallsigner Caller, LimbBehaviour lmb, LimbInfoHub limbInfo)
     {
         lmb.ConnectedLimbs = new List<LimbBehaviour>();
-        foreach (LimbBehaviour connectedLimb in limbInfo.CirculationInfo.ConnectedLimbsPath.Cast<string>().Select(connectedLimbPath => new {connectedLimbPath, connectedLimb = RegrowTools.ComputePFromDic(Caller.Pers, connectedLimbPath)}).Select(a => a.connectedLimb))
+        foreach (LimbBehaviour connectedLimb in limbInfo.CirculationInfo.ConnectedLimbsPath.Select(connectedLimbPath => RegrowTools.ComputePFromDic(Caller.Pers, connectedLimbPath)))
         {
             // Neighbours that are still waiting to regrow are skipped; they link back when their
             // own turn comes.

@@ -33,7 +33,7 @@ namespace MELDETIX.Tools
         /// <summary>
         /// The export folder is resolved on the first export and kept for the rest of the session.
         /// </summary>
-        static string dire;
+        static string exportFolder;
 
         public static string ReplaceInvalidChars(string filename)
         {
@@ -77,9 +77,9 @@ namespace MELDETIX.Tools
 
             // Every call adds a new renderer to each hinge and keeps the earlier ones, so repeated
             // presses draw stacked circles.
-            foreach (HingeJoint2D c in personBehaviour.GetComponentsInChildren<HingeJoint2D>())
+            foreach (HingeJoint2D hinge in personBehaviour.GetComponentsInChildren<HingeJoint2D>())
             {
-                (c).gameObject.AddComponent<hingejointRenderer>().hinge = c;
+                hinge.gameObject.AddComponent<hingejointRenderer>().hinge = hinge;
             }
         }
         public void ExportLimbData()
@@ -112,21 +112,21 @@ namespace MELDETIX.Tools
                 limbHolder.limbs.Add(limbData);
             }
 
-            if (dire == null)
+            if (exportFolder == null)
             {
                 // The folder sits in the parent of the directory holding the assembly that defines
                 // Map.
-                dire = Path.Combine(Directory.GetParent(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Map)).Location)).FullName, "MeldetixJointData");
-                if (!Directory.Exists(dire))
+                exportFolder = Path.Combine(Directory.GetParent(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Map)).Location)).FullName, "MeldetixJointData");
+                if (!Directory.Exists(exportFolder))
                 {
-                    Directory.CreateDirectory(dire);
+                    Directory.CreateDirectory(exportFolder);
                 }
             }
             // Сериализуем данные в JSON
             string jsonData = JsonConvert.SerializeObject(limbHolder);
             UnityEngine.Debug.Log(jsonData);
             // Сохраняем данные в файл
-            string filePath = Path.Combine(dire, ReplaceInvalidChars(this.name) + ".json");
+            string filePath = Path.Combine(exportFolder, ReplaceInvalidChars(this.name) + ".json");
             File.WriteAllText(filePath, jsonData);
 
             UnityEngine.Debug.Log("Limb data exported to " + filePath);
@@ -164,12 +164,12 @@ namespace MELDETIX.Tools
 
 
             // Instance must carry a PersonBehaviour.
-            PersonBehaviour psb = Instance.GetComponent<PersonBehaviour>();
+            PersonBehaviour person = Instance.GetComponent<PersonBehaviour>();
             // Применяем данные к соответствующим суставам
             foreach (LimbData limbData in limbDataCollection.limbs)
             {
                 // Находим сустав по имени
-                LimbBehaviour limb = Array.Find(psb.Limbs, l => l.name == limbData.limbName);
+                LimbBehaviour limb = Array.Find(person.Limbs, l => l.name == limbData.limbName);
                 // A limb that this person lacks, as in a file from another model, is passed over.
                 if (limb == null) continue;
                 Utility.JointController.RemakeConnectedAnchor(limb.gameObject, limbData.connectedAnchor);

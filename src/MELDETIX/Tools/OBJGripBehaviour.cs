@@ -10,7 +10,7 @@ namespace MELDETIX.Tools
 		/// <summary>
 		/// The argument is ignored; it only forces a constructor that creates the list.
 		/// </summary>
-		public SerObjList(bool abbbaaa)
+		public SerObjList(bool createList)
 		{
 			this.items = new List<T>();
 		}

@@ -33,7 +33,7 @@ namespace MELDETIX.Tools
             }
             // Last() relies on CreatePose appending the new pose to the end of Poses. Limbs[0]
             // needs at least one limb. The file takes its name from PoseName, not from the object.
-            personBehaviour.Limbs[0].PhysicalBehaviour.ContextMenuOptions.Buttons.Add(new ContextMenuButton("ExportposeData_MELDETIX", "Export pose datas", "", new UnityEngine.Events.UnityAction[] { delegate () { personBehaviour.CreatePose(); var a=personBehaviour.Poses.Last(); a.Name = PoseName; a.ShouldStandUpright = shouldStandUpright;a.ForceMultiplier = force; a.UprightForceMultiplier = forceUpright;SavePose(a, personBehaviour.gameObject.name, IsUnique); } })); //Adding a button inside of limb context menu.
+            personBehaviour.Limbs[0].PhysicalBehaviour.ContextMenuOptions.Buttons.Add(new ContextMenuButton("ExportposeData_MELDETIX", "Export pose datas", "", new UnityEngine.Events.UnityAction[] { delegate () { personBehaviour.CreatePose(); var pose=personBehaviour.Poses.Last(); pose.Name = PoseName; pose.ShouldStandUpright = shouldStandUpright;pose.ForceMultiplier = force; pose.UprightForceMultiplier = forceUpright;SavePose(pose, personBehaviour.gameObject.name, IsUnique); } })); //Adding a button inside of limb context menu.
 
         }
 
@@ -84,8 +84,7 @@ namespace MELDETIX.Tools
                 {
                     // Only the name and angle are kept. Start and end angles are set to that
                     // angle, and the rigidity modifier and random influence are written as 0.
-                    LimbAngle b = new LimbAngle(a.Name, a.Angle);
-                    newAngles.Add(b);
+                    newAngles.Add(new LimbAngle(a.Name, a.Angle));
                 }
                 Angles = newAngles;
             }
@@ -120,11 +119,11 @@ namespace MELDETIX.Tools
             List<RagdollPose.LimbPose> newAngles = new List<RagdollPose.LimbPose>();
             foreach (var angle in ragdollDesirialize.Angles)
             {
-                RagdollPose.LimbPose b = new RagdollPose.LimbPose( personBehaviour.Limbs.Where(t => t.name == angle.Name).First(),angle.Angle);
-                b.PoseRigidityModifier = angle.PoseRigidityModifier;
-                b.Name = angle.Name;
-                b.RandomInfluence = angle.RandomInfluence;
-                newAngles.Add(b);
+                RagdollPose.LimbPose limbPose = new RagdollPose.LimbPose( personBehaviour.Limbs.Where(t => t.name == angle.Name).First(),angle.Angle);
+                limbPose.PoseRigidityModifier = angle.PoseRigidityModifier;
+                limbPose.Name = angle.Name;
+                limbPose.RandomInfluence = angle.RandomInfluence;
+                newAngles.Add(limbPose);
             }
             ragdollPose.Angles = newAngles;
             ragdollPose.AnimationSpeedMultiplier = ragdollDesirialize.AnimationSpeedMultiplier;
@@ -139,8 +138,7 @@ namespace MELDETIX.Tools
             personBehaviour.Poses.Add(ragdollPose);
             ragdollPose.ConstructDictionary();
             // The pose was just added and is a new object, so this index is Poses.Count - 1.
-            var a = personBehaviour.Poses.IndexOf(ragdollPose);
-            return (ragdollPose,a);
+            return (ragdollPose, personBehaviour.Poses.IndexOf(ragdollPose));
         }
 
         /// <summary>
@@ -149,14 +147,14 @@ namespace MELDETIX.Tools
         /// </summary>
         public static RagdollSerialize LoadPose(string modpath, string name)
         {
-            string mp = Path.Combine(modpath, "MeldetixPoseData");
+            string poseFolder = Path.Combine(modpath, "MeldetixPoseData");
 
-            if (!Directory.Exists(mp))
+            if (!Directory.Exists(poseFolder))
             {
-                Directory.CreateDirectory(mp);
+                Directory.CreateDirectory(poseFolder);
             }
 
-            return JsonConvert.DeserializeObject<RagdollSerialize>(File.ReadAllText(Path.Combine(mp, LimbDataManager.ReplaceInvalidChars(name) + ".json")));
+            return JsonConvert.DeserializeObject<RagdollSerialize>(File.ReadAllText(Path.Combine(poseFolder, LimbDataManager.ReplaceInvalidChars(name) + ".json")));
         }
 
         public static void SavePose(RagdollPose ragdollPose, string InstanceName, bool unique = true)
@@ -169,16 +167,16 @@ namespace MELDETIX.Tools
 
             // Uses the same base folder as the limb export: the parent of the directory of the
             // assembly that defines Map.
-            string mp = Path.Combine(Directory.GetParent(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Map)).Location)).FullName, "MeldetixPoseData");
+            string poseFolder = Path.Combine(Directory.GetParent(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Map)).Location)).FullName, "MeldetixPoseData");
 
-            if (!Directory.Exists(mp))
+            if (!Directory.Exists(poseFolder))
             {
-                Directory.CreateDirectory(mp);
+                Directory.CreateDirectory(poseFolder);
             }
             // The file is named after the pose, and saving another pose with the same name
             // overwrites it. InstanceName is stored only as NameCreature.
-            string pmp = Path.Combine(mp, LimbDataManager.ReplaceInvalidChars(ragdollPose.Name) + ".json");
-            var AsJson = JsonConvert.SerializeObject(new RagdollSerialize(ragdollPose.Name,
+            string posePath = Path.Combine(poseFolder, LimbDataManager.ReplaceInvalidChars(ragdollPose.Name) + ".json");
+            var json = JsonConvert.SerializeObject(new RagdollSerialize(ragdollPose.Name,
                 ragdollPose.Angles,
                 ragdollPose.AnimationSpeedMultiplier,
                 ragdollPose.DragInfluence,
@@ -190,7 +188,7 @@ namespace MELDETIX.Tools
                 unique,
                 LimbDataManager.ReplaceInvalidChars(InstanceName)
                 ));
-            File.WriteAllText(pmp, AsJson);
+            File.WriteAllText(posePath, json);
         }
 
     }

@@ -116,14 +116,14 @@ namespace MELDETIX.Tools
 				layerMask = this.LayerMask,
 				useLayerMask = true
 			}, this.buffer);
-			Collider2D[] array = new Collider2D[0];
+			Collider2D[] gripColliders = new Collider2D[0];
 			if (this.isGripped && this.NotCollideWithGrip)
 			{
 				// Colliders of every current holder, flattened into one array, so the holder is
 				// never lodged into.
-				array = this.gripPersons.Select((PersonBehaviour p) => ToolsMethod.GetPersonColliders(p, true)).ToArray<Collider2D[]>().SummarizeArray<Collider2D>();
+				gripColliders = this.gripPersons.Select(p => ToolsMethod.GetPersonColliders(p, true)).ToArray().SummarizeArray();
 			}
-			foreach (KeyValuePair<PhysicalBehaviour, SharpObjectBeh.SoftConnection> keyValuePair in this.softConnections)
+			foreach (KeyValuePair<PhysicalBehaviour, SoftConnection> keyValuePair in this.softConnections)
 			{
 				// Mark-and-sweep: every joint is assumed stale until an overlap this pass
 				// refreshes it.
@@ -138,45 +138,43 @@ namespace MELDETIX.Tools
 					if (base.gameObject.layer == 10 && collider2D.gameObject.layer != 11)
 					{
 						Physics2D.IgnoreCollision(collider2D, this.SharpCollider);
-						foreach (Collider2D other in this.Handles)
+						foreach (Collider2D handle in this.Handles)
 						{
-							Physics2D.IgnoreCollision(collider2D, other);
+							Physics2D.IgnoreCollision(collider2D, handle);
 						}
 					}
 					else
 					{
-						bool flag = false;
-						foreach (Collider2D other2 in from c1 in base.gameObject.GetComponents<Collider2D>()
+						bool ignoredByOtherCollider = false;
+						foreach (Collider2D ownCollider in from c1 in base.gameObject.GetComponents<Collider2D>()
 						where c1 != this.SharpCollider && !this.Handles.Contains(c1)
 						select c1)
 						{
 							// If some other collider of this object already ignores the hit
 							// collider, the blade and handles ignore it too and skip it.
-							if (Physics2D.GetIgnoreCollision(collider2D, other2))
+							if (Physics2D.GetIgnoreCollision(collider2D, ownCollider))
 							{
-								flag = true;
+								ignoredByOtherCollider = true;
 								Physics2D.IgnoreCollision(collider2D, this.SharpCollider);
-								foreach (Collider2D other3 in this.Handles)
+								foreach (Collider2D handle in this.Handles)
 								{
-									Physics2D.IgnoreCollision(collider2D, other3);
+									Physics2D.IgnoreCollision(collider2D, handle);
 								}
 								break;
 							}
 						}
-						if (!(from c in array
-						where c == collider2D
-						select c).Contains(collider2D) && !flag && (!this.workWithOnlyPhys || collider2D.gameObject.GetComponent<PhysicalBehaviour>()))
+						if (!gripColliders.Contains(collider2D) && !ignoredByOtherCollider && (!this.workWithOnlyPhys || collider2D.gameObject.GetComponent<PhysicalBehaviour>()))
 						{
 							PhysicalBehaviour physicalBehaviour;
-							SharpObjectBeh.SoftConnection softConnection;
+							SoftConnection softConnection;
 							// Same-root colliders and objects not registered in the world are
 							// ignored rather than lodged into.
-							if (!(collider2D.transform.root != base.transform.root) || !Global.main.PhysicalObjectsInWorldByTransform.TryGetValue(collider2D.transform, out physicalBehaviour))
+							if (collider2D.transform.root == base.transform.root || !Global.main.PhysicalObjectsInWorldByTransform.TryGetValue(collider2D.transform, out physicalBehaviour))
 							{
 								Physics2D.IgnoreCollision(this.SharpCollider, collider2D, true);
-								foreach (Collider2D other4 in this.Handles)
+								foreach (Collider2D handle in this.Handles)
 								{
-									Physics2D.IgnoreCollision(collider2D, other4, true);
+									Physics2D.IgnoreCollision(collider2D, handle, true);
 								}
 							}
 							else if (this.softConnections.TryGetValue(physicalBehaviour, out softConnection))
@@ -186,15 +184,15 @@ namespace MELDETIX.Tools
 								softConnection.shouldBeDeleted = (!softConnection.coll || !softConnection.joint || !softConnection.phys);
 								if (!softConnection.shouldBeDeleted)
 								{
-									Vector3 a = this.GetHitPoint(collider2D);
+									Vector3 hitPoint = this.GetHitPoint(collider2D);
 									// Anchor follows the current contact point, in the victim's
 									// local space.
-									softConnection.joint.anchor = softConnection.phys.transform.InverseTransformPoint(a);
+									softConnection.joint.anchor = softConnection.phys.transform.InverseTransformPoint(hitPoint);
 									softConnection.joint.maxForce = connectionStrength;
 									softConnection.joint.maxTorque = connectionStrength;
 								}
 							}
-							else if (shouldSaw && physicalBehaviour.Properties.Softness >= this.MinSoftness && (!Physics2D.GetIgnoreCollision(this.SharpCollider, collider2D) || this.softConnections.Any((KeyValuePair<PhysicalBehaviour, SharpObjectBeh.SoftConnection> c) => c.Key.gameObject == collider2D.gameObject)))
+							else if (shouldSaw && physicalBehaviour.Properties.Softness >= this.MinSoftness && (!Physics2D.GetIgnoreCollision(this.SharpCollider, collider2D) || this.softConnections.Any(c => c.Key.gameObject == collider2D.gameObject)))
 							{
 								// New lodge only if soft enough and either still colliding or the
 								// same object is already connected through another collider.
@@ -208,42 +206,42 @@ namespace MELDETIX.Tools
 			// enumerated.
 			while (true)
 			{
-				KeyValuePair<PhysicalBehaviour, SharpObjectBeh.SoftConnection>? value = null;
-				foreach (KeyValuePair<PhysicalBehaviour, SharpObjectBeh.SoftConnection> value2 in this.softConnections)
+				KeyValuePair<PhysicalBehaviour, SoftConnection>? marked = null;
+				foreach (KeyValuePair<PhysicalBehaviour, SoftConnection> connection in this.softConnections)
 				{
-					if (value2.Value.shouldBeDeleted)
+					if (connection.Value.shouldBeDeleted)
 					{
-						value = new KeyValuePair<PhysicalBehaviour, SharpObjectBeh.SoftConnection>?(value2);
+						marked = connection;
 						// If the collider is gone, its ignore state cannot be restored, so only
 						// the joint and entry are dropped.
-						if (!value2.Value.coll)
+						if (!connection.Value.coll)
 						{
 							break;
 						}
-						IgnoreCollisionStackController.IgnoreCollisionSubstituteMethod(value2.Value.coll, this.SharpCollider, false);
-						foreach (Collider2D collider2D2 in this.Handles)
+						IgnoreCollisionStackController.IgnoreCollisionSubstituteMethod(connection.Value.coll, this.SharpCollider, false);
+						foreach (Collider2D handle in this.Handles)
 						{
-							IgnoreCollisionStackController.IgnoreCollisionSubstituteMethod(value2.Value.coll, collider2D2, false);
+							IgnoreCollisionStackController.IgnoreCollisionSubstituteMethod(connection.Value.coll, handle, false);
 						}
 						break;
 					}
 				}
-				if (value == null)
+				if (marked == null)
 				{
 					break;
 				}
-				KeyValuePair<PhysicalBehaviour, SharpObjectBeh.SoftConnection> keyValuePair2 = value.Value;
-				if (keyValuePair2.Value.joint)
+				KeyValuePair<PhysicalBehaviour, SoftConnection> removed = marked.Value;
+				if (removed.Value.joint)
 				{
 					// Destroy is deferred by Unity, so the joint lives until the end of the frame.
-					UnityEngine.Object.Destroy(keyValuePair2.Value.joint);
+					UnityEngine.Object.Destroy(removed.Value.joint);
 				}
-				this.softConnections.Remove(keyValuePair2.Key);
+				this.softConnections.Remove(removed.Key);
 				// The blade object is told the victim was released, with Active false.
 				base.gameObject.SendMessage("DislodgedBladeSharp", new PhysicalBehaviour.Penetration
 				{
 					Active = false,
-					Victim = keyValuePair2.Key,
+					Victim = removed.Key,
 					Duration = 1f,
 					Stabber = this.PhysicalBehaviour
 				}, SendMessageOptions.DontRequireReceiver);
@@ -258,7 +256,7 @@ namespace MELDETIX.Tools
 
 		private void OnDestroy()
 		{
-			foreach (KeyValuePair<PhysicalBehaviour, SharpObjectBeh.SoftConnection> keyValuePair in this.softConnections)
+			foreach (KeyValuePair<PhysicalBehaviour, SoftConnection> keyValuePair in this.softConnections)
 			{
 				UnityEngine.Object.Destroy(keyValuePair.Value.joint);
 				// The collision ignores pushed on lodging are undone, as the sweep does.
@@ -280,9 +278,9 @@ namespace MELDETIX.Tools
 			// SerialisableIdentity id.
 			this.SerialisableVictims = (from p in this.softConnections
 			where !p.Value.shouldBeDeleted && p.Value.phys && p.Value.joint && p.Value.coll
-			select p).Select(delegate(KeyValuePair<PhysicalBehaviour, SharpObjectBeh.SoftConnection> p)
+			select p).Select(delegate(KeyValuePair<PhysicalBehaviour, SoftConnection> p)
 			{
-				SharpObjectBeh.SoftConnection value = p.Value;
+				SoftConnection value = p.Value;
 				Guid result;
 				try
 				{
@@ -294,23 +292,23 @@ namespace MELDETIX.Tools
 					result = default(Guid);
 				}
 				return result;
-			}).ToArray<Guid>();
+			}).ToArray();
 		}
 
 		public void OnAfterDeserialise(List<GameObject> gameobjects)
 		{
-			IEnumerable<SerialisableIdentity> source = gameobjects.SelectMany((GameObject c) => c.GetComponentsInChildren<SerialisableIdentity>());
+			IEnumerable<SerialisableIdentity> identities = gameobjects.SelectMany(c => c.GetComponentsInChildren<SerialisableIdentity>());
 			for (int i = 0; i < this.SerialisableVictims.Length; i++)
 			{
 				// Ids are matched against every identity under the loaded objects; the first match
 				// wins.
-				SerialisableIdentity serialisableIdentity = source.FirstOrDefault((SerialisableIdentity s) => s.UniqueIdentity == this.SerialisableVictims[i]);
+				SerialisableIdentity serialisableIdentity = identities.FirstOrDefault(s => s.UniqueIdentity == this.SerialisableVictims[i]);
 				PhysicalBehaviour physicalBehaviour;
 				if (!serialisableIdentity || !serialisableIdentity.TryGetComponent<PhysicalBehaviour>(out physicalBehaviour))
 				{
 					Debug.LogWarning(string.Format("Victim with ID {0} does not exist", this.SerialisableVictims[i]));
 				}
-				else if (!physicalBehaviour || physicalBehaviour == null)
+				else if (!physicalBehaviour)
 				{
 					Debug.LogWarning("Stab victim is null");
 				}
@@ -382,27 +380,17 @@ namespace MELDETIX.Tools
 			base.gameObject.SendMessage("Lodged", stabbing, SendMessageOptions.DontRequireReceiver);
 			// Add throws on a duplicate body, so callers must first check that no connection
 			// exists for it.
-			this.softConnections.Add(otherPhys, new SharpObjectBeh.SoftConnection(frictionJoint2D, otherPhys, coll));
+			this.softConnections.Add(otherPhys, new SoftConnection(frictionJoint2D, otherPhys, coll));
 		}
 
 		protected virtual void ProcessLimb(LimbBehaviour limbBehaviour)
 		{
-			UnityAction<LimbBehaviour> processLimbAction = this.ProcessLimbAction;
-			if (processLimbAction == null)
-			{
-				return;
-			}
-			processLimbAction(limbBehaviour);
+			this.ProcessLimbAction?.Invoke(limbBehaviour);
 		}
 
 		protected virtual void ProcessAllPhys(PhysicalBehaviour PBehaviour)
 		{
-			UnityAction<PhysicalBehaviour> processPBAction = this.ProcessPBAction;
-			if (processPBAction == null)
-			{
-				return;
-			}
-			processPBAction(PBehaviour);
+			this.ProcessPBAction?.Invoke(PBehaviour);
 		}
 
 		private Vector2 GetHitPoint(Collider2D coll)
@@ -464,7 +452,7 @@ namespace MELDETIX.Tools
 		public bool canOnlyDisable;
 
 		[SkipSerialisation]
-		public readonly Dictionary<PhysicalBehaviour, SharpObjectBeh.SoftConnection> softConnections = new Dictionary<PhysicalBehaviour, SharpObjectBeh.SoftConnection>();
+		public readonly Dictionary<PhysicalBehaviour, SoftConnection> softConnections = new Dictionary<PhysicalBehaviour, SoftConnection>();
 
 		[SkipSerialisation]
 		public UnityAction<LimbBehaviour> ProcessLimbAction;

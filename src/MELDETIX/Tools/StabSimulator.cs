@@ -98,18 +98,18 @@ namespace MELDETIX.Tools
                     success = true;
                     break;
                 }
-                Vector3 sharpAxisTransformed = transform.TransformVector((Vector3)sharpAxis.Axis);
-                float dot = Vector2.Dot(velocityNormalized, sharpAxisTransformed);
-                float dot2 = Vector2.Dot(contact.normal, sharpAxisTransformed);
+                Vector3 sharpAxisTransformed = transform.TransformVector(sharpAxis.Axis);
+                float velocityDot = Vector2.Dot(velocityNormalized, sharpAxisTransformed);
+                float normalDot = Vector2.Dot(contact.normal, sharpAxisTransformed);
 				if (Loging) {
-					Debug.Log("DOT0: " +  dot.ToString());
-					Debug.Log("DOT1: " +  dot2.ToString());
+					Debug.Log("DOT0: " +  velocityDot.ToString());
+					Debug.Log("DOT1: " +  normalDot.ToString());
 				}
 				
 				// Both dots must fall below their thresholds, so Deviations needs at least two
 				// entries. At -0.92 the blade axis must lie within about 23 degrees of pointing
 				// against the motion.
-				if (dot < Deviations[0] &&  dot2 < Deviations[1]){
+				if (velocityDot < Deviations[0] &&  normalDot < Deviations[1]){
 					axis = sharpAxis;
 					penetration.Axis = axis;
 					success = true;

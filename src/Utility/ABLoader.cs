@@ -34,9 +34,9 @@ namespace Utility
             return (T)_loadFromBundle.Invoke(AB, new object[] { name, typeof(T) });
         }
 
-        public static object LoadFromFile(string patch)
+        public static object LoadFromFile(string path)
         {
-            return _loadFromFile.Invoke(null, new object[] { patch });
+            return _loadFromFile.Invoke(null, new object[] { path });
         }
 
         public static void UnloadAB(object AB)

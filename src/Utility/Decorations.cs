@@ -40,17 +40,16 @@ namespace Utility
             if (!Linked.IsActive || !Linked.IsinAltMod) return;
             // The first instruction of each decal type adds a controller to the decoration object;
             // later ones go to that controller.
-            bool flag = !decalControllers.Any((DecalControllerBehaviour e) => e.DecalDescriptor == instruction.type);
-            if (flag)
+            if (!decalControllers.Any(e => e.DecalDescriptor == instruction.type))
             {
-                DecalControllerBehaviour component = Linked._obj.gameObject.AddComponent<DecalControllerBehaviour>();
-                component.DecalDescriptor = instruction.type;
-                component.Decal(instruction);
-                decalControllers.Add(component);
+                DecalControllerBehaviour controller = Linked._obj.gameObject.AddComponent<DecalControllerBehaviour>();
+                controller.DecalDescriptor = instruction.type;
+                controller.Decal(instruction);
+                decalControllers.Add(controller);
             }
             else
             {
-                decalControllers.First((DecalControllerBehaviour e) => e.DecalDescriptor == instruction.type).Decal(instruction);
+                decalControllers.First(e => e.DecalDescriptor == instruction.type).Decal(instruction);
             }
         }
     }
@@ -74,17 +73,16 @@ namespace Utility
                 return;
             }
             
-            bool flag = !decalControllers.Any((DecalControllerBehaviour e) => e.DecalDescriptor == instruction.type);
-            if (flag)
+            if (!decalControllers.Any(e => e.DecalDescriptor == instruction.type))
             {
-                DecalControllerBehaviour component = linked._obj.gameObject.AddComponent<DecalControllerBehaviour>();
-                component.DecalDescriptor = instruction.type;
-                component.Decal(instruction);
-                decalControllers.Add(component);
+                DecalControllerBehaviour controller = linked._obj.gameObject.AddComponent<DecalControllerBehaviour>();
+                controller.DecalDescriptor = instruction.type;
+                controller.Decal(instruction);
+                decalControllers.Add(controller);
             }
             else
             {
-                decalControllers.First((DecalControllerBehaviour e) => e.DecalDescriptor == instruction.type).Decal(instruction);
+                decalControllers.First(e => e.DecalDescriptor == instruction.type).Decal(instruction);
             }
         }
     }
@@ -94,7 +92,7 @@ namespace Utility
     public class LinkedRopeDecor : DecalableObj
     {
         public UtilityMethods.RopeDecorManager linked;
-        private Dictionary<Rigidbody2D, HashSet<DecalControllerBehaviour>> piecedic = new Dictionary<Rigidbody2D, HashSet<DecalControllerBehaviour>>();
+        private Dictionary<Rigidbody2D, HashSet<DecalControllerBehaviour>> pieceControllers = new Dictionary<Rigidbody2D, HashSet<DecalControllerBehaviour>>();
         public override void Shoot(Shot shot)
         {
             if(limb != null)
@@ -117,30 +115,28 @@ namespace Utility
             if (!linked.shouldbeDirty) return;
             // Integer Random.Range excludes the max, so 1 to 3 picks are made; the same piece may
             // come up twice.
-            var iter = UnityEngine.Random.Range(1, 4);
-            for (int i = 0; i < iter; i++)
+            var picks = UnityEngine.Random.Range(1, 4);
+            for (int i = 0; i < picks; i++)
             {
-                var rand = linked.clothPieces.PickRandom();
-                HashSet<DecalControllerBehaviour> piece;
+                var piece = linked.clothPieces.PickRandom();
+                HashSet<DecalControllerBehaviour> controllers;
                 // Each piece tracks its own controllers, so a decal type already on one piece can
                 // still be added to another.
-                if (!piecedic.ContainsKey(rand))
+                if (!pieceControllers.ContainsKey(piece))
                 {
-                    HashSet<DecalControllerBehaviour> decalControllerBehaviours = new HashSet<DecalControllerBehaviour>();
-                    piecedic.Add(rand, decalControllerBehaviours);
+                    pieceControllers.Add(piece, new HashSet<DecalControllerBehaviour>());
                 }
-                piecedic.TryGetValue(rand, out piece);
-                bool flag = !piece.Any((DecalControllerBehaviour e) => e.DecalDescriptor == instruction.type);
-                if (flag)
+                pieceControllers.TryGetValue(piece, out controllers);
+                if (!controllers.Any(e => e.DecalDescriptor == instruction.type))
                 {
-                    DecalControllerBehaviour component = rand.gameObject.AddComponent<DecalControllerBehaviour>();
-                    component.DecalDescriptor = instruction.type;
-                    component.Decal(instruction);
-                    piece.Add(component);
+                    DecalControllerBehaviour controller = piece.gameObject.AddComponent<DecalControllerBehaviour>();
+                    controller.DecalDescriptor = instruction.type;
+                    controller.Decal(instruction);
+                    controllers.Add(controller);
                 }
                 else
                 {
-                    piece.First((DecalControllerBehaviour e) => e.DecalDescriptor == instruction.type).Decal(instruction);
+                    controllers.First(e => e.DecalDescriptor == instruction.type).Decal(instruction);
                 }
             }
 

@@ -19,8 +19,8 @@ namespace Utility
         /// and synchronizes the change with limb regeneration data.
         /// </summary>
         /// <param name="obj">The GameObject containing the HingeJoint2D.</param>
-        /// <param name="Canchor">New connected anchor position.</param>
-        public static void RemakeConnectedAnchor(GameObject obj, Vector2 Canchor)
+        /// <param name="connectedAnchor">New connected anchor position.</param>
+        public static void RemakeConnectedAnchor(GameObject obj, Vector2 connectedAnchor)
         {
             // Both the joint change and the saved-data update run 0.05 s after the call, not at
             // call time. Code that reads the joint right after calling still sees the old value.
@@ -30,7 +30,7 @@ namespace Utility
                 // below is still updated.
                 if (obj.TryGetComponent<HingeJoint2D>(out var joint))
                 {
-                    joint.connectedAnchor = Canchor;
+                    joint.connectedAnchor = connectedAnchor;
                 }
                 // Saved data changes only for a person recorded under this root whose limb info is
                 // already cached.
@@ -43,7 +43,7 @@ namespace Utility
                     // the new value whether or not these members return copies.
                     var limbJointNodeInfo = lmbinfo.JointAndNodeInfo;
                     var hingeInfo = limbJointNodeInfo.HingeJointInfo;
-                    hingeInfo.ConnectedAnchor = Canchor;
+                    hingeInfo.ConnectedAnchor = connectedAnchor;
                     limbJointNodeInfo.HingeJointInfo = hingeInfo;
                     lmbinfo.JointAndNodeInfo = limbJointNodeInfo;
                     var regrowSystem = MELDETIX.MELDETIXCore.GetRegrowSystem(obj.transform);
@@ -63,8 +63,8 @@ namespace Utility
         /// and synchronizes the change with limb regeneration data.
         /// </summary>
         /// <param name="obj">The GameObject containing the HingeJoint2D.</param>
-        /// <param name="Canchor">New general anchor position.</param>
-        public static void RemakeGeneralAnchor(GameObject obj, Vector2 Canchor)
+        /// <param name="anchor">New general anchor position.</param>
+        public static void RemakeGeneralAnchor(GameObject obj, Vector2 anchor)
         {
             // Same sequence as RemakeConnectedAnchor, but it sets the joint's own anchor and the
             // saved Anchor.
@@ -72,7 +72,7 @@ namespace Utility
             {
                 if (obj.TryGetComponent<HingeJoint2D>(out var joint))
                 {
-                    joint.anchor = Canchor;
+                    joint.anchor = anchor;
                 }
                 if (PersonRecorder.PersonsRoots.TryGetValue(obj.transform.root, out var person) && CacheLimbInfo.IsPersonCached(person))
                 {
@@ -80,7 +80,7 @@ namespace Utility
                     var lmbinfo = RegrowTools.ExtractlmbInfoFromHub(infoHub, person.Limbs.Where(x => x.gameObject == obj).First());
                     var limbJointNodeInfo = lmbinfo.JointAndNodeInfo;
                     var hingeInfo = limbJointNodeInfo.HingeJointInfo;
-                    hingeInfo.Anchor = Canchor;
+                    hingeInfo.Anchor = anchor;
                     limbJointNodeInfo.HingeJointInfo = hingeInfo;
                     lmbinfo.JointAndNodeInfo = limbJointNodeInfo;
                     var regrowSystem = MELDETIX.MELDETIXCore.GetRegrowSystem(obj.transform);

@@ -71,10 +71,10 @@ namespace Utility
               Destroy(link);
             }
             _obj.transform.parent = null;
-            var Phys = _obj.GetComponent<PhysicalBehaviour>();
-            Phys.RecalculateMassBasedOnSize();
-            Phys.RefreshOutline();
-            UtilityMethods.DelayedFrameInvoke(()=> Phys.rigidbody.AddForce(force, ForceMode2D.Impulse));
+            var phys = _obj.GetComponent<PhysicalBehaviour>();
+            phys.RecalculateMassBasedOnSize();
+            phys.RefreshOutline();
+            UtilityMethods.DelayedFrameInvoke(()=> phys.rigidbody.AddForce(force, ForceMode2D.Impulse));
             Utils.GetOrAddComponent<DebrisComponent>(_obj);
             // Only this component is removed; the object stays as debris.
             Destroy(this);

@@ -25,10 +25,10 @@ namespace Utility
         private IEnumerator Scan()
         {
             // One wait object is reused for every loop.
-            var cash = new WaitForSeconds(1);
+            var wait = new WaitForSeconds(1);
             while (true)
             {
-                yield return cash;
+                yield return wait;
                 foreach (var collider in Physics2D.OverlapCircleAll(transform.position, 5))
                 {
                     // A reaction plays at most once, only while no speaker holds the shared CanSay

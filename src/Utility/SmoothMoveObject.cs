@@ -47,8 +47,8 @@ namespace Utility
                 // The rotation offset flips with root x-scale too.
                 parentrot += RotateOffset * transform.root.localScale.x;
             }
-            var nw3 = Mathf.SmoothDampAngle(obj.transform.eulerAngles.z, parentrot, ref _rotvel, RotateSmooth);
-            obj.transform.rotation = Quaternion.Euler(0, 0, nw3);
+            var angle = Mathf.SmoothDampAngle(obj.transform.eulerAngles.z, parentrot, ref _rotvel, RotateSmooth);
+            obj.transform.rotation = Quaternion.Euler(0, 0, angle);
         }
     }
 }

@@ -15,12 +15,12 @@ namespace Utility
         /// </summary>
         void LateUpdate()
         {
-            var raing = FindObjectOfType<MapLoaderBehaviour>().gameObject.transform.GetChild(0).gameObject;
-            if (raing != null)
+            var weather = FindObjectOfType<MapLoaderBehaviour>().gameObject.transform.GetChild(0).gameObject;
+            if (weather != null)
             {
-                if (raing.activeInHierarchy)
+                if (weather.activeInHierarchy)
                 {
-                    raing.SetActive(false);
+                    weather.SetActive(false);
                 }
             }
         }

@@ -58,7 +58,7 @@ namespace Utility
             textMesh.sortingOrder = 20;
             textMesh.renderer.sortingLayerName = "Foreground";
             textMesh.renderer.sortingOrder = 20;
-            textMesh.enableAutoSizing = (true);
+            textMesh.enableAutoSizing = true;
             textMesh.text = "";
             textMesh.color = textColor;
 
